@@ -85,29 +85,16 @@ namespace Stubs
                 }
                 else if (path.EndsWith("image31"))
                 {
-                    Interlocked.Increment(ref transfers);
-                    try
-                    {
-                        SendDownload(response);
-                    }
-                    finally
-                    {
-                        Interlocked.Decrement(ref transfers);
-                    }
+                    Transfer(() => SendDownload(response));
                 }
                 else if (path.EndsWith("upload.php"))
                 {
-                    Interlocked.Increment(ref transfers);
-                    try
+                    Transfer(() =>
                     {
                         long read = ReadBody(context.Request.InputStream);
                         Interlocked.Add(ref receivedBytes, read);
                         Reply(response, 200, read.ToString());
-                    }
-                    finally
-                    {
-                        Interlocked.Decrement(ref transfers);
-                    }
+                    });
                 }
                 else
                 {
@@ -118,6 +105,22 @@ namespace Stubs
             {
                 // The client went away in the middle of a transfer.
                 response.Abort();
+            }
+        }
+
+        /// <summary>
+        /// Counts the download or upload in the transfers in progress while it runs.
+        /// </summary>
+        private void Transfer(Action work)
+        {
+            Interlocked.Increment(ref transfers);
+            try
+            {
+                work();
+            }
+            finally
+            {
+                Interlocked.Decrement(ref transfers);
             }
         }
 
