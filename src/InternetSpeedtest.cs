@@ -187,6 +187,7 @@ namespace Galrotro
                         }
                     }
                 }
+                request.GetResponse().Close();
             }
             catch (WebException weex)
             {

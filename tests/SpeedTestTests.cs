@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Net;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Stubs;
@@ -57,25 +58,35 @@ namespace Galrotro.Tests
         }
 
         [Fact]
-        public void UploadSendsWholeBuffersThatTheServerReceives()
+        public void UploadSendsWholeBuffersThatTheServerReceivesAndFreesItsConnections()
         {
-            SpeedServer server = SpeedServer.Start(1000, 3);
+            // Three threads with the connection limit raised to match, as RunSpeedTest does. The
+            // stand-in takes four transfers, so only a connection still held makes the check fail.
+            SpeedServer server = SpeedServer.Start(1000, 4);
+            int connectionLimit = ServicePointManager.DefaultConnectionLimit;
+            ServicePointManager.DefaultConnectionLimit = 3;
             try
             {
                 var speedtest = new InternetSpeedtest();
-                var thread = new Thread(speedtest.UploadSpeedProc);
-                thread.Start(new SpeedtestParameter(UploadUrl(TestServers.Entry(server)), 3000));
+                var threads = new List<Thread>();
+                for (int i = 0; i < 3; i++)
+                {
+                    threads.Add(new Thread(speedtest.UploadSpeedProc));
+                    threads[i].Start(new SpeedtestParameter(UploadUrl(TestServers.Entry(server)), 3000));
+                }
                 Thread.Sleep(300);
                 speedtest.StopThreads = true;
-                Assert.True(thread.Join(10000));
+                threads.ForEach(thread => Assert.True(thread.Join(10000)));
 
                 Assert.True(speedtest.TotalBytesUploaded > 0);
                 Assert.Equal(0, speedtest.TotalBytesUploaded % (32 * 1024));
                 WaitFor(() => server.ReceivedBytes == speedtest.TotalBytesUploaded);
                 Assert.Equal(speedtest.TotalBytesUploaded, server.ReceivedBytes);
+                Assert.True(ApiHelper.CheckServerHasBandwidthCapacity(TestServers.Entry(server)));
             }
             finally
             {
+                ServicePointManager.DefaultConnectionLimit = connectionLimit;
                 server.Stop();
             }
         }
