@@ -95,6 +95,8 @@ namespace Galrotro
                             return responseText;
                         }
                     }
+                    // Any other error reply is closed unread, which frees its connection.
+                    webException.Response.Close();
                 }
             }
             catch (Exception ex)
@@ -233,6 +235,8 @@ namespace Galrotro
             }
             catch (Exception ex)
             {
+                // An error reply comes with the exception; closing it frees its connection.
+                (ex as WebException)?.Response?.Close();
                 LogHelper.LogError(ex);
             }
 

@@ -44,19 +44,21 @@ namespace Galrotro
             List<long> Times = new List<long>();
             try
             {
-                var pingSender = new System.Net.NetworkInformation.Ping();
-                for (int i = 0; i < count; i++)
+                using (var pingSender = new System.Net.NetworkInformation.Ping())
                 {
-                    var result = pingSender.Send(host, timeout);
-                    if (result.Status == System.Net.NetworkInformation.IPStatus.Success)
+                    for (int i = 0; i < count; i++)
                     {
-                        Times.Add(result.RoundtripTime);
-                    }
-                    // No sleep after the last ping, so count pings take (count-1)*sleep plus the
-                    // round trips.
-                    if (i < count - 1)
-                    {
-                        System.Threading.Thread.Sleep(sleep);
+                        var result = pingSender.Send(host, timeout);
+                        if (result.Status == System.Net.NetworkInformation.IPStatus.Success)
+                        {
+                            Times.Add(result.RoundtripTime);
+                        }
+                        // No sleep after the last ping, so count pings take (count-1)*sleep plus the
+                        // round trips.
+                        if (i < count - 1)
+                        {
+                            System.Threading.Thread.Sleep(sleep);
+                        }
                     }
                 }
                 if (Times.Count > 0)
@@ -110,6 +112,8 @@ namespace Galrotro
             }
             catch (Exception ex)
             {
+                // An error reply comes with the exception; closing it frees its connection.
+                (ex as WebException)?.Response?.Close();
                 LogHelper.LogError(ex);
             }
             LogHelper.LogMessage("Download finished: " + Thread.CurrentThread.ManagedThreadId);
@@ -191,6 +195,7 @@ namespace Galrotro
             }
             catch (WebException weex)
             {
+                weex.Response?.Close();
                 LogHelper.LogMessage("INFO: Caught WebException: " + weex.Message);
             }
             catch (Exception ex)

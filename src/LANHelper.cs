@@ -21,6 +21,7 @@ namespace Galrotro
                 // route, which then identifies the adapter that is used.
                 var socket = new UdpClient("google.com", 80);
                 var ipClientAdd = ((IPEndPoint)socket.Client.LocalEndPoint).Address;
+                socket.Close();
 
                 var NetworkCard = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
                 System.Net.NetworkInformation.NetworkInterface NetworkInterface = null;
@@ -61,8 +62,7 @@ namespace Galrotro
                         }
                     }
                 }
-                // Returns null if no adapter passed the filters. The UdpClient is never disposed
-                // on any path.
+                // Returns null if no adapter passed the filters.
                 return NetworkInterface;
             }
             catch (Exception ex)

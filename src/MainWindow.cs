@@ -386,14 +386,17 @@ namespace Galrotro
                     + "upload.php?type=PC";
 
                 InternetSpeedtest internetSpeedtest = new InternetSpeedtest();
-                internetSpeedtest.RunSpeedTest(speedMeterControl,
+                if (!internetSpeedtest.RunSpeedTest(speedMeterControl,
                     (string)BestServer["domain"],
                     10,
                     downloadTestFileUrl,
                     uploadTestFileUrl,
                     3,
                     10,
-                    10);
+                    10))
+                {
+                    throw new Exception("The speed test did not complete.");
+                }
                 // Ping is rounded to a whole number; the speeds are rounded to three decimals.
                 Result.Add("Ping", (int)Math.Round(internetSpeedtest.PingResult));
                 Result.Add("DownloadSpeed", Math.Round(internetSpeedtest.DownloadResult, 3));
@@ -401,9 +404,13 @@ namespace Galrotro
 
             } catch(Exception ex)
             {
-                // Failures are only logged, and Result keeps whatever keys were added before the
-                // exception.
+                // A failed test never brings the gauge to COMPLETED, so the verification does not
+                // start and no results are sent. Its error list is shown here instead, and its
+                // restart button starts the pre-test again.
                 LogHelper.LogError(ex);
+                Dispatcher.BeginInvoke(new Action(() => VisualStateManager.GoToElementState(LayoutRoot, "TestVerificationState", true)));
+                failedChecks.Add(GetLocalizedString("CHECK_Error"));
+                testVerificationControl.GenerateErrorList(GetLocalizedString("TestVerificationErrorHeader"), failedChecks.ToList());
             }
         }
 
